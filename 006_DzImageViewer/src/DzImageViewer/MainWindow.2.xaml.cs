@@ -8,36 +8,10 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Shapes;
 using System.IO;
 
-using DORDARIO.DzIMAGE.DzImageViewer.UserSettings;
-using DORDARIO.DzIMAGE.DzImageViewer.Models.AppSettings;
-using DORDARIO.DzIMAGE.DzImageViewer.Models.SimpleDBAccess;
-using DORDARIO.DzIMAGE.DzImageViewer.Models.ImageUtils;
 
-using DORDARIO.DzImageViewer;
 using DORDARIO.DzIMAGE.DzImageViewer.Models;
 using DORDARIO.DzIMAGE.DzImageViewer.I18n;
-using DORDARIO.DzIMAGE.DzImageViewer.Models.LinqDBAccess;
-using DORDARIO.DzIMAGE.DzImageViewer.FileDeleteWindowFile;
-using DORDARIO.DzIMAGE.DzImageViewer.PictureOutputWindowFile;
-using DORDARIO.DzIMAGE.DzImageViewer.PictureAndCsvOutputWindowFile;
-using DORDARIO.DzIMAGE.DzImageViewer.PictureImportWindowFile;
-using DORDARIO.DzIMAGE.DzImageViewer.CameraTimeAdjustWindowFile;
-using DORDARIO.DzIMAGE.DzImageViewer.CategoryDetermineWindowFile;
-using DORDARIO.DzIMAGE.DzImageViewer.PatientAssignWindowFile;
-using DORDARIO.DzIMAGE.DzImageViewer.PatientInfoEditWindowFile;
-using DORDARIO.DzIMAGE.DzImageViewer.PatientDeleteWindowFile;
-using DORDARIO.DzIMAGE.DzImageViewer.PictureInfoEditWindowFile;
-using DORDARIO.DzIMAGE.DzImageViewer.PatientInfoBulkRegistWindowFile;
-using DORDARIO.DzIMAGE.DzImageViewer.SettingsWindowFile;
-using DORDARIO.DzIMAGE.DzImageViewer.BackupWindowFile;
-using DORDARIO.DzIMAGE.DzImageViewer.RestoreWindowFile;
-using DORDARIO.DzIMAGE.DzImageViewer.DataFolderCleanUpWindowFile;
-using DORDARIO.DzIMAGE.DzImageViewer.DataFolderMoveWindowFile;
-using DORDARIO.DzIMAGE.DzImageViewer.CategoryMasterImportWindowFile;
-using DORDARIO.DzIMAGE.DzImageViewer.VersionInfoWindowFile;
 using DORDARIO.DzIMAGE.DzImageViewer.ExternalServices;
-using DORDARIO.DzIMAGE.DzImageViewer.CameraComWindowFile;
-using DORDARIO.DzIMAGE.DzImageViewer.WaitWindowFile;
 using DORDARIO.DzIMAGE.DzImageViewer.CameraLink;
 
 using Primitives = System.Windows.Controls.Primitives;

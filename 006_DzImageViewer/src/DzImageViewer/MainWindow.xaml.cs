@@ -64,7 +64,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
                     {
                         var dbw = new SimpleDBAccess.SimpleDBWriter();
                         var cmd = dbw.NewCommand();
-                        cmd.kind = SimpleDBAccess.SimpleDBWriter.CommandKind.Update;
+                        cmd.kind = SimpleDBAccess.SimpleDBWriter.CommandKind.UPDATE;
                         cmd.tablename = "tbl_pictures_information";
                         cmd.fields.Add("col_delete_flag", 1);
                         cmd.where.format = "col_is_trash != 0 AND col_delete_flag = 0";

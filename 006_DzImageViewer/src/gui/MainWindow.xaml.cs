@@ -264,21 +264,21 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
             List<int> pic_ids = GetSelectedPictureIds(true);
             if (pic_ids.Count() == 0) return;
 
-            int r = PictureOutputWindow.DoOutput(pic_ids);
+            int r = PictureOutputExWindow.DoOutput(pic_ids);
         }
         private void MenuItem_PictureAndCsvOutput_Click(object sender, RoutedEventArgs e)
         {
             List<int> pic_ids = GetSelectedPictureIds(true);
             if (pic_ids.Count() == 0) return;
 
-            int r = PictureAndCsvOutputWindow.DoOutput(pic_ids, PictureAndCsvOutputWindow.funcmode.mode1);
+            int r = PictureOutputExWindow.DoOutput(pic_ids);
         }
         private void MenuItem_PictureAndCsvOutput2_Click(object sender, RoutedEventArgs e)
         {
             List<int> pic_ids = GetSelectedPictureIds(true);
             if (pic_ids.Count() == 0) return;
 
-            int r = PictureAndCsvOutputWindow.DoOutput(pic_ids, PictureAndCsvOutputWindow.funcmode.mode2);
+            int r = PictureOutputExWindow.DoOutput(pic_ids);
         }
         //「属性項目データ内容拡張出力」の追加
         private void MenuItem_PictureOutputEx_Click(object sender, RoutedEventArgs e)
@@ -383,7 +383,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
         {
             List<int> pic_ids = GetSelectedPictureIds(true);
             LinqDBAccess da = new LinqDBAccess();
-            da.cbfunc = dc => new List<int>((from c in dc.GetTable<tbl_pictures_information>() where c.orif_angle == null || c.orif_angle != c.angle select c.pic_id));
+            da.cbfunc = dc => new List<int>((from c in dc.GetTable<PicturesInformation>() where c.OrientationOrg == null || c.OrientationOrg != c.Orientation select c.Id));
             List<int> update_ids = da.DoAccess() as List<int>;
             (sender as MenuItem).IsEnabled = update_ids != null && update_ids.Intersect(pic_ids).Count() > 0;
         }
@@ -540,7 +540,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
         {
             SimpleDBWriter wr = new SimpleDBWriter();
             SimpleDBWriter.Command cmd = wr.NewCommand();
-            cmd.kind = SimpleDBWriter.CommandKind.Execute;
+            cmd.kind = SimpleDBWriter.CommandKind.SqlUpdate;
             cmd.tablename = "UPDATE tbl_pictures_information SET col_camera_model = NULL";
             wr.CommandList.Add(cmd);
             wr.DoWrite();
@@ -549,7 +549,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
         {
             SimpleDBWriter wr = new SimpleDBWriter();
             SimpleDBWriter.Command cmd = wr.NewCommand();
-            cmd.kind = SimpleDBWriter.CommandKind.Execute;
+            cmd.kind = SimpleDBWriter.CommandKind.SqlUpdate;
             cmd.tablename = "UPDATE tbl_pictures_information SET col_capture_mode = NULL";
             wr.CommandList.Add(cmd);
             wr.DoWrite();

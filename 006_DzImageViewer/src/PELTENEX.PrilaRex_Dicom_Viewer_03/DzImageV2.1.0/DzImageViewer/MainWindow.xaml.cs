@@ -1,5 +1,5 @@
 using DORDARIO.DzIMAGE.DzImageViewer.Models;
-using DORDARIO.DzIMAGE.DzImageViewer.Models.LinqDBAccess;
+using static DORDARIO.DzIMAGE.DzImageViewer.Models.LinqDBAccess;
 using DORDARIO.DzIMAGE.DzImageViewer.SimpleDBAccess;
 using System;
 using System.Collections;
@@ -76,6 +76,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
         }
 
         // 情報を再取得するときのフラグ
+        [Flags]
         private enum ReloadWindowFlag
         {
             UserList = 1,                   // ユーザ一覧
@@ -84,6 +85,10 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
             CloseNonExistentUserTab = 8,    // 存在しないユーザのタブを削除するか
             TrashTab = 16,                  // ゴミ箱タブの内容
             ClearUserListNameFilter = 32,   // ユーザ一覧フィルタテキストをクリアするか
+            ResetCategoryDetermineWindow = 64,  // 分類決定画面のキャッシュを破棄するか
+            UserCalenderSubList = 128,      // ユーザ・日付一覧の下位リスト
+            RefreshListData = UserList | CalenderList | TabData | CloseNonExistentUserTab | TrashTab,
+            Refresh = RefreshListData | UserCalenderSubList,
         }
 
 
