@@ -479,7 +479,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
             cvs_User.Filter += (s, e) =>
             {
                 var v = e.Item as VPatientsPictureStatus;
-                e.Accepted = new[] { v.Code, v.FamilyName + v.FirstName, v.FullName, v.FamilyNameKana + v.FirstNameKana, v.FirstNameKana }.Any(o => (o ?? "").IndexOf(textBoxNameFilter.Text, StringComparison.OrdinalIgnoreCase) >= 0);
+                e.Accepted = new[] { v.Code, v.FamilyName + v.FirstName, v.FullName, v.FamilyNameKana + v.FirstNameKana }.Any(o => (o ?? "").IndexOf(textBoxNameFilter.Text, StringComparison.OrdinalIgnoreCase) >= 0);
             };
             ReloadWindow(ReloadWindowFlag.UserList);
         }
@@ -676,6 +676,9 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
         void OpenDataAreaTab(int kind, string identifier, object adddata, bool select)
         {
             var info = dataareainfos.FirstOrDefault(o => o.Kind == kind && o.Identifier == identifier);
+            // タブが無くなると印フィルタボタンも作り直されるので、フィルタも解除
+            if (dataareainfos.Count == 0)
+                markfilter_on = false;
             if (info == null)
                 dataareainfos.Add(info = MakeDataAreaInfo(kind, identifier, adddata, false));
             if (select)
@@ -697,7 +700,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
                     enum_trashtype tt;
                     Enum.TryParse(UserSettings.Default.TrashSortSelection, out tt);
                     var t0 = c.GetTable<VPicturesInformation_Trash>().Where(t => !t.DeletFlag);
-                    return (tt == enum_trashtype.PatientId ? t0.OrderBy(t => t.PatientCode).ThenBy(t => t.CaptureDate) : tt == enum_trashtype.CaptureDate ? t0.OrderByDescending(t => t.CaptureDate) : t0.OrderByDescending(t => t.TrashDate)).ToList<VPicturesInformation>();
+                    return (tt == enum_trashtype.PatientId ? t0.OrderBy(t => t.PatientCode).ThenBy(t => t.CaptureDate) : tt == enum_trashtype.CaptureDate ? t0.OrderByDescending(t => t.CaptureDate) : t0.OrderByDescending(t => t.TrashDate)).ToList();
                 }
                 var q = c.GetTable<VPicturesInformation>().Where(t => !t.DeletFlag && (!mark || t.IsMarked));
                 if (kind == kind_user)
@@ -732,7 +735,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
                 if (cond != null && int.TryParse(cond.AgeTo, out until))
                     list.RemoveAll(t => !(t.Age <= until));
                 return list;
-            } }.DoAccess() as List<VPicturesInformation> ?? new List<VPicturesInformation>();
+            } }.DoAccess() as System.Collections.IList ?? new List<VPicturesInformation>();
             info.Content = content;
             info.ContentSubTitle = string.Format(I18n.TextResources.s001_c50_no0005, content.Count);
             switch (kind)
@@ -802,13 +805,13 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
         // false: 動画を除く（印刷用）
         List<int> GetSelectedPictureIds(bool movie)
         {
-            return FindDataAreaListBox()?.SelectedItems.OfType<VPicturesInformation>().Where(o => movie || !o.IsMovie).Select(o => o.Id).ToList() ?? new List<int>();
+            return FindDataAreaListBox()?.SelectedItems.OfType<IDataAreaInfoContent>().Where(o => movie || (o as VPicturesInformation)?.IsMovie == false).Select(o => o.Id).ToList() ?? new List<int>();
         }
 
         // 開いているタブの中の画像
         IEnumerable<VPicturesInformation> DataAreaItems(int pic_id)
         {
-            return dataareainfos.SelectMany(o => o.Content as List<VPicturesInformation>).Where(o => o.Id == pic_id);
+            return dataareainfos.SelectMany(o => (IEnumerable<object>)o.Content).OfType<VPicturesInformation>().Where(o => o.Id == pic_id);
         }
 
         #endregion
@@ -917,6 +920,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
 
         void InitializeFrameworkElementListboxItemAllowDrop()
         {
+            // データ領域のタブ
             DataAreaTab.ItemsSource = dataareainfos;
             // サムネイルのドラッグ中は PicturesWindow へのドロップを許可する
             FrameworkElementListboxItemAllowDrop.Tag = new Action<string>(format => pictureswindow?.SetItemParentAllowDrop(format));
@@ -1025,8 +1029,10 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             var v = value as VPicturesInformation;
-            if (v == null || v.IsMovie)
+            var t = value as VPicturesInformation_Trash;
+            if (v?.IsMovie ?? t?.IsMovie ?? true)
                 return null;
+            var o = v != null ? v.Orientation : t.Orientation;
             try
             {
                 var b = new BitmapImage();
@@ -1034,8 +1040,8 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
                 b.CacheOption = BitmapCacheOption.OnLoad;
                 b.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
                 b.DecodePixelWidth = 320;
-                b.Rotation = v.Orientation == 6 ? Rotation.Rotate90 : v.Orientation == 3 ? Rotation.Rotate180 : v.Orientation == 8 ? Rotation.Rotate270 : Rotation.Rotate0;
-                b.UriSource = new Uri(v.ThumbnailPath);
+                b.Rotation = o == 6 ? Rotation.Rotate90 : o == 3 ? Rotation.Rotate180 : o == 8 ? Rotation.Rotate270 : Rotation.Rotate0;
+                b.UriSource = new Uri(((IDataAreaInfoContent)value).ThumbnailPath);
                 b.EndInit();
                 b.Freeze();
                 return b;
