@@ -596,14 +596,14 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
             gridSearch.DataContext = new SearchCondition();
         }
 
-        // 範囲の下限・上限が逆になったら、もう一方を合わせる
+        // 年齢の範囲が逆なら検索できない
         void Age_TargetUpdated(object sender, DataTransferEventArgs e)
         {
             int from, to;
-            if (int.TryParse(textBoxAgeFrom.Text, out from) && int.TryParse(textBoxAgeTo.Text, out to) && from > to)
-                (sender == textBoxAgeFrom ? textBoxAgeTo : textBoxAgeFrom).Text = (sender as TextBox).Text;
+            buttonSearch.IsEnabled = !(int.TryParse(textBoxAgeFrom.Text, out from) & int.TryParse(textBoxAgeTo.Text, out to)) || from <= to;
         }
 
+        // 撮影日の範囲が逆になったら、もう一方を合わせる
         void CaptureDate_SourceUpdated(object sender, DataTransferEventArgs e)
         {
             if (datePickerCaptureDateFrom.SelectedDate > datePickerCaptureDateTo.SelectedDate)
