@@ -32,6 +32,16 @@ namespace DORDARIO.DzIMAGE.DzImageViewer.I18n
         public static string s002_c99_no0002 => ResourceManager.GetString("s002_c99_no0002", resourceCulture);
         public static string s003_c99_no1001 => ResourceManager.GetString("s003_c99_no1001", resourceCulture);
         public static string s003_c99_no1002 => ResourceManager.GetString("s003_c99_no1002", resourceCulture);
+        public static string s004_c01_no0001 => ResourceManager.GetString("s004_c01_no0001", resourceCulture);
+        public static string s004_c01_no0002 => ResourceManager.GetString("s004_c01_no0002", resourceCulture);
+        public static string s004_c01_no0003 => ResourceManager.GetString("s004_c01_no0003", resourceCulture);
+        public static string s004_c02_no0001 => ResourceManager.GetString("s004_c02_no0001", resourceCulture);
+        public static string s004_c03_no0001 => ResourceManager.GetString("s004_c03_no0001", resourceCulture);
+        public static string s004_c04_no0001 => ResourceManager.GetString("s004_c04_no0001", resourceCulture);
+        public static string s004_c04_no0002 => ResourceManager.GetString("s004_c04_no0002", resourceCulture);
+        public static string s005_c01_no0001 => ResourceManager.GetString("s005_c01_no0001", resourceCulture);
+        public static string s005_c03_no0001 => ResourceManager.GetString("s005_c03_no0001", resourceCulture);
+        public static string s005_c04_no0001 => ResourceManager.GetString("s005_c04_no0001", resourceCulture);
         public static string s006_c02_no0001 => ResourceManager.GetString("s006_c02_no0001", resourceCulture);
         public static string s006_c03_no1001 => ResourceManager.GetString("s006_c03_no1001", resourceCulture);
         public static string s006_c03_no1002 => ResourceManager.GetString("s006_c03_no1002", resourceCulture);
@@ -57,6 +67,13 @@ namespace DORDARIO.DzIMAGE.DzImageViewer.I18n
         public static string s011_c03_no0002 => ResourceManager.GetString("s011_c03_no0002", resourceCulture);
         public static string s011_c03_no0003 => ResourceManager.GetString("s011_c03_no0003", resourceCulture);
         public static string s011_c04_no0001 => ResourceManager.GetString("s011_c04_no0001", resourceCulture);
+        public static string s012_c03_no0001 => ResourceManager.GetString("s012_c03_no0001", resourceCulture);
+        public static string s012_c03_no0002 => ResourceManager.GetString("s012_c03_no0002", resourceCulture);
+        public static string s012_c04_no0001 => ResourceManager.GetString("s012_c04_no0001", resourceCulture);
+        public static string s013_c04_no0001 => ResourceManager.GetString("s013_c04_no0001", resourceCulture);
+        public static string s014_c04_no0001 => ResourceManager.GetString("s014_c04_no0001", resourceCulture);
+        public static string s015_c04_no0001 => ResourceManager.GetString("s015_c04_no0001", resourceCulture);
+        public static string s016_c04_no0001 => ResourceManager.GetString("s016_c04_no0001", resourceCulture);
         public static string s099_c01_no0001 => ResourceManager.GetString("s099_c01_no0001", resourceCulture);
     }
 }
