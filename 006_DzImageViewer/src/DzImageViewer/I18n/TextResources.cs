@@ -74,6 +74,29 @@ namespace DORDARIO.DzIMAGE.DzImageViewer.I18n
         public static string s014_c04_no0001 => ResourceManager.GetString("s014_c04_no0001", resourceCulture);
         public static string s015_c04_no0001 => ResourceManager.GetString("s015_c04_no0001", resourceCulture);
         public static string s016_c04_no0001 => ResourceManager.GetString("s016_c04_no0001", resourceCulture);
+        public static string s020_c02_no0001 => ResourceManager.GetString("s020_c02_no0001", resourceCulture);
+        public static string s020_c03_no0001 => ResourceManager.GetString("s020_c03_no0001", resourceCulture);
+        public static string s020_c03_no0002 => ResourceManager.GetString("s020_c03_no0002", resourceCulture);
+        public static string s020_c04_no0001 => ResourceManager.GetString("s020_c04_no0001", resourceCulture);
+        public static string s021_c02_no0001 => ResourceManager.GetString("s021_c02_no0001", resourceCulture);
+        public static string s021_c03_no0001 => ResourceManager.GetString("s021_c03_no0001", resourceCulture);
+        public static string s021_c03_no0002 => ResourceManager.GetString("s021_c03_no0002", resourceCulture);
+        public static string s021_c03_no0003 => ResourceManager.GetString("s021_c03_no0003", resourceCulture);
+        public static string s021_c04_no0001 => ResourceManager.GetString("s021_c04_no0001", resourceCulture);
+        public static string s021_c04_no0002 => ResourceManager.GetString("s021_c04_no0002", resourceCulture);
+        public static string s022_c03_no0001 => ResourceManager.GetString("s022_c03_no0001", resourceCulture);
+        public static string s022_c03_no0002 => ResourceManager.GetString("s022_c03_no0002", resourceCulture);
+        public static string s022_c04_no0001 => ResourceManager.GetString("s022_c04_no0001", resourceCulture);
+        public static string s023_c02_no0001 => ResourceManager.GetString("s023_c02_no0001", resourceCulture);
+        public static string s023_c03_no0001 => ResourceManager.GetString("s023_c03_no0001", resourceCulture);
+        public static string s023_c03_no0002 => ResourceManager.GetString("s023_c03_no0002", resourceCulture);
+        public static string s023_c04_no0001 => ResourceManager.GetString("s023_c04_no0001", resourceCulture);
+        public static string s023_c04_no0002 => ResourceManager.GetString("s023_c04_no0002", resourceCulture);
+        public static string s024_c02_no0001 => ResourceManager.GetString("s024_c02_no0001", resourceCulture);
+        public static string s024_c03_no0001 => ResourceManager.GetString("s024_c03_no0001", resourceCulture);
+        public static string s024_c03_no0002 => ResourceManager.GetString("s024_c03_no0002", resourceCulture);
+        public static string s024_c04_no0001 => ResourceManager.GetString("s024_c04_no0001", resourceCulture);
+        public static string s025_c02_no0001 => ResourceManager.GetString("s025_c02_no0001", resourceCulture);
         public static string s099_c01_no0001 => ResourceManager.GetString("s099_c01_no0001", resourceCulture);
     }
 }

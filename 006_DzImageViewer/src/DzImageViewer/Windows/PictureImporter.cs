@@ -85,10 +85,10 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
 
             var dbw = new SimpleDBWriter();
             var cmd = dbw.NewCommand();
-            cmd.kind = SimpleDBWriter.CommandKind.INSERT;
+            cmd.kind = SimpleDBWriter.CommandKind.INSERT;    // col_retrieve_date は既定値（現在時刻）
             cmd.tablename = "INSERT INTO tbl_pictures_information (col_doctor_code, col_patient_code, col_capture_date, col_orientation, col_orientation_org, col_pixel_length, "
-                          + "col_file_physical_name, col_file_original_name, col_file_size, col_file_sha256_hash, col_is_movie, col_retrieve_date, col_camera_model, col_capture_mode) "
-                          + "VALUES (@doctor, @patient, @capture, @orientation, @orientation, @pixellength, @physical, @original, @size, @hash, @movie, @retrieve, @model, @mode)";
+                          + "col_file_physical_name, col_file_original_name, col_file_size, col_file_sha256_hash, col_is_movie, col_camera_model, col_capture_mode) "
+                          + "VALUES (@doctor, @patient, @capture, @orientation, @orientation, @pixellength, @physical, @original, @size, @hash, @movie, @model, @mode)";
             cmd.fields.Add("@doctor", string.IsNullOrEmpty(exif.DoctorID) ? null : exif.DoctorID);
             cmd.fields.Add("@patient", string.IsNullOrEmpty(exif.PatientID) ? null : exif.PatientID);
             cmd.fields.Add("@capture", exif.DateTimeOriginal);
@@ -99,7 +99,6 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
             cmd.fields.Add("@size", data.Length);
             cmd.fields.Add("@hash", hash);
             cmd.fields.Add("@movie", exif.IsMov);
-            cmd.fields.Add("@retrieve", DateTime.Now);
             cmd.fields.Add("@model", model?.model);
             cmd.fields.Add("@mode", (int?)model?.capturemode);
             dbw.CommandList.Add(cmd);
