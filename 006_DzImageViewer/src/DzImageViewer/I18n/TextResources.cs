@@ -25,6 +25,12 @@ namespace DORDARIO.DzIMAGE.DzImageViewer.I18n
 
         public static string s001_c01_no1004 => ResourceManager.GetString("s001_c01_no1004", resourceCulture);
         public static string s001_c01_no1009 => ResourceManager.GetString("s001_c01_no1009", resourceCulture);
+        public static string s001_c50_no0001 => ResourceManager.GetString("s001_c50_no0001", resourceCulture);
+        public static string s001_c50_no0002 => ResourceManager.GetString("s001_c50_no0002", resourceCulture);
+        public static string s001_c50_no0003 => ResourceManager.GetString("s001_c50_no0003", resourceCulture);
+        public static string s001_c50_no0004 => ResourceManager.GetString("s001_c50_no0004", resourceCulture);
+        public static string s001_c50_no0005 => ResourceManager.GetString("s001_c50_no0005", resourceCulture);
+        public static string s001_c50_no0006 => ResourceManager.GetString("s001_c50_no0006", resourceCulture);
         public static string s001_c99_no3001 => ResourceManager.GetString("s001_c99_no3001", resourceCulture);
         public static string s001_c99_no3002 => ResourceManager.GetString("s001_c99_no3002", resourceCulture);
         public static string s002_c03_no0001 => ResourceManager.GetString("s002_c03_no0001", resourceCulture);
