@@ -121,7 +121,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer.ImageUtils
         /// </summary>
         private static Tuple<int, int> ReadJpegSize(byte[] jpeg)
         {
-            if (jpeg == null || jpeg.Length < 4 || jpeg[0] != 0xFF || jpeg[1] != 0xD8)
+            if (jpeg.Length < 4 || jpeg[0] != 0xFF || jpeg[1] != 0xD8)
                 throw new CreateDicomDataException("not a JPEG file (no SOI)");
 
             for (var i = 2; i + 9 < jpeg.Length && jpeg[i] == 0xFF && jpeg[i + 1] != 0xDA; i += 2 + (jpeg[i + 2] << 8 | jpeg[i + 3]))
