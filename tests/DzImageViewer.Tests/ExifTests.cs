@@ -87,8 +87,7 @@ namespace DzImageViewer.Tests
         [Fact]
         public void ReaderTakesModelOfAMovie()
         {
-            // ExifReader.MAKER_MOV still spells "CASIO DIGITAL CAMERA" where ExifUtils expects "DORDARIO DIGITAL CAMERA" (see report)
-            var r = Read(Mov("CASIO DIGITAL CAMERA"), ".MOV");
+            var r = Read(Mov("DORDARIO DIGITAL CAMERA"), ".MOV");
             Assert.Equal(("DZ-D100", (ushort)0), (r.model, r.capturemode));
         }
 
@@ -131,7 +130,7 @@ namespace DzImageViewer.Tests
             Assert.Equal("", Read(jpeg.Take(60).ToArray(), ".JPG").model);             // cut inside the Exif data
             Assert.Equal("", Read(jpeg.Take(10).ToArray(), ".JPG").model);             // cut inside the header
             Assert.Equal("", Read(jpeg, ".MOV").model);                                 // not a QuickTime file
-            Assert.Equal("", Read(Mov("CASIO DIGITAL CAMERA").Take(150).ToArray(), ".MOV").model);   // cut before the QVMI atom
+            Assert.Equal("", Read(Mov("DORDARIO DIGITAL CAMERA").Take(150).ToArray(), ".MOV").model);   // cut before the QVMI atom
             Assert.Equal("", new ExifReader().ReadModel(Path.Combine(Path.GetTempPath(), "dziv-missing.JPG")).model);
         }
 

@@ -41,16 +41,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer.ImageUtils
       0x71, 0x74, 0x20, 0x20
     };
 
-    readonly byte[] MAKER_MOV =
-    {
-      (byte)'Q', (byte)'V', (byte)'M', (byte)'I',
-      (byte)'C', (byte)'A', (byte)'S', (byte)'I',
-      (byte)'O', (byte)' ', (byte)'D', (byte)'I',
-      (byte)'G', (byte)'I', (byte)'T', (byte)'A',
-      (byte)'L', (byte)' ', (byte)'C', (byte)'A',
-      (byte)'M', (byte)'E', (byte)'R', (byte)'A',
-      0x00
-    };
+    readonly byte[] MAKER_MOV = Encoding.ASCII.GetBytes("QVMIDORDARIO DIGITAL CAMERA\0");   // ExifUtils.MOV_MAKER
 
 
     /// <summary>
@@ -282,7 +273,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer.ImageUtils
           {
             return "";
           }
-          for (int i = 0; i < 25; i++)
+          for (int i = 0; i < MAKER_MOV.Length; i++)
           {
             if (BUF[i + 4] != MAKER_MOV[i])
             {
