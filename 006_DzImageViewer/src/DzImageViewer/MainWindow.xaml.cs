@@ -633,7 +633,8 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
 
         void ReloadWindow(ReloadWindowFlag flags)
         {
-            if (flags.HasFlag(ReloadWindowFlag.ResetCategoryDetermineWindow))
+            // タブの内容の再読込はマスタ取込・リストア後にもあるので、分類決定画面のマスタも読み直させる
+            if ((flags & (ReloadWindowFlag.ResetCategoryDetermineWindow | ReloadWindowFlag.TabData)) != 0)
                 CategoryDetermineWindow.ResetCache();
             if (flags.HasFlag(ReloadWindowFlag.ClearUserListNameFilter))
                 textBoxNameFilter.Text = "";
