@@ -856,7 +856,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
 
         void DeleteCmdCanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = GetSelectedPictureIds(true).Count > 0;
+            e.CanExecute = DataAreaTab.IsKeyboardFocusWithin && GetSelectedPictureIds(true).Count > 0;
         }
 
         void DeleteCmdExecuted(object sender, ExecutedRoutedEventArgs e)
