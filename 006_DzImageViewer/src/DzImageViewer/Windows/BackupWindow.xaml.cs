@@ -93,6 +93,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
                 {
                     File.Copy(DBFilePath, Path.Combine(dst, Path.GetFileName(DBFilePath)));
                 }
+                Directory.CreateDirectory(AppSettings.Default.ImageFileDir); // 画像を取り込むまでは画像フォルダがない
                 CopyFolder(AppSettings.Default.ImageFileDir, Path.Combine(dst, ImagesFolderName));
                 return null;
             }

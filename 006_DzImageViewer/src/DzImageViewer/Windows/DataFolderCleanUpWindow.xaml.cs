@@ -57,6 +57,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
                 }.DoAccess() as List<string>;
                 if (names == null) return null; // 読めなければ何も消さない
 
+                Directory.CreateDirectory(AppSettings.Default.ImageFileDir); // 画像を取り込むまでは画像フォルダがない
                 var used = new HashSet<string>(names.Where(s => s != null), StringComparer.OrdinalIgnoreCase);
                 int num = 0;
                 foreach (string f in Directory.GetFiles(AppSettings.Default.ImageFileDir))

@@ -71,6 +71,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
         {
             try
             {
+                Directory.CreateDirectory(src); // 画像を取り込むまでは画像フォルダがない
                 BackupWindow.CopyFolder(src, dst);
                 AppSettings.Default.ImageFileDir = dst;
                 AppSettings.Default.Save();
