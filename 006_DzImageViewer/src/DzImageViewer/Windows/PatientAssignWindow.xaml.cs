@@ -54,23 +54,12 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
         private bool AssignPatient(string code)
         {
             SimpleDBWriter w = new SimpleDBWriter();
-            // 未登録の患者IDは登録する
-            {
-                SimpleDBWriter.Command c = w.NewCommand();
-                c.kind = SimpleDBWriter.CommandKind.INSERT;
-                c.tablename = "INSERT INTO tbl_patients_information (col_code) SELECT @code WHERE NOT EXISTS (SELECT * FROM tbl_patients_information WHERE col_code = @code AND col_delete_flag = 0)";
-                c.fields.Add("@code", code);
-                w.CommandList.Add(c);
-            }
-            // 画像
-            {
-                SimpleDBWriter.Command c = w.NewCommand();
-                c.kind = SimpleDBWriter.CommandKind.UPDATE;
-                c.tablename = "tbl_pictures_information";
-                c.fields.Add("col_patient_code", code);
-                c.where.format = "id IN (" + string.Join(",", m_ids) + ")";
-                w.CommandList.Add(c);
-            }
+            SimpleDBWriter.Command c = w.NewCommand();
+            c.kind = SimpleDBWriter.CommandKind.UPDATE;
+            c.tablename = "tbl_pictures_information";
+            c.fields.Add("col_patient_code", code);
+            c.where.format = "id IN (" + string.Join(",", m_ids) + ")";
+            w.CommandList.Add(c);
             return w.DoWrite();
         }
 

@@ -104,11 +104,11 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
 
         #region 回転
 
+        // Tag: 右回りの角度 (再表示は所有者から ReloadPicture)
         private void ButtonRotate_Click(object sender, RoutedEventArgs e)
         {
             if (_pic_ids.Count == 0) return;
             OwnerFunc?.Invoke("RotateImage", new RotateImagesArgsClass { pic_ids = new List<int> { _pic_ids[_index] }, degree = int.Parse((sender as Button).Tag as string) });
-            ReloadPicture();
         }
 
         #endregion
