@@ -42,6 +42,10 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
         [UserScopedSetting, DefaultSettingValue("0")]
         public int DateFormatIndex { get { return (int)this["DateFormatIndex"]; } set { this["DateFormatIndex"] = value; } }
 
+        // 一覧エリアで選択していたタブ
+        [UserScopedSetting, DefaultSettingValue("0")]
+        public int ListAreaSelectedTab { get { return (int)this["ListAreaSelectedTab"]; } set { this["ListAreaSelectedTab"] = value; } }
+
         // カメラのメモリとして扱うフォルダ (stubs/CameraLink.cs、空はカメラなし)
         [UserScopedSetting, DefaultSettingValue("")]
         public string CameraFolder { get { return (string)this["CameraFolder"]; } set { this["CameraFolder"] = value; } }
