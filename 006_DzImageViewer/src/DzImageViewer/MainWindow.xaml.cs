@@ -596,18 +596,17 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
             gridSearch.DataContext = new SearchCondition();
         }
 
-        // 年齢の範囲が逆なら検索できない
+        // 年齢・撮影日の範囲が逆なら検索できない（条件を作り直した後・日付の選択後）
         void Age_TargetUpdated(object sender, DataTransferEventArgs e)
         {
             int from, to;
-            buttonSearch.IsEnabled = !(int.TryParse(textBoxAgeFrom.Text, out from) & int.TryParse(textBoxAgeTo.Text, out to)) || from <= to;
+            if (gridSearch.DataContext is SearchCondition c)
+                buttonSearch.IsEnabled = !(int.TryParse(c.AgeFrom, out from) & int.TryParse(c.AgeTo, out to) && from > to || c.CaptureDateFrom > c.CaptureDateTo);
         }
 
-        // 撮影日の範囲が逆になったら、もう一方を合わせる
         void CaptureDate_SourceUpdated(object sender, DataTransferEventArgs e)
         {
-            if (datePickerCaptureDateFrom.SelectedDate > datePickerCaptureDateTo.SelectedDate)
-                (sender == datePickerCaptureDateFrom ? datePickerCaptureDateTo : datePickerCaptureDateFrom).SelectedDate = (sender as DatePicker).SelectedDate;
+            Age_TargetUpdated(sender, e);
         }
 
         void slider_minus_Click(object sender, RoutedEventArgs e)
