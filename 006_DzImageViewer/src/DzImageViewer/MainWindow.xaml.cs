@@ -649,13 +649,14 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
                 ListAreaDataGrid_Calender.ItemsSource = cvs_Calender.View;
                 SortCalender();
             }
-            // 患者がいなくなったタブは閉じる
+            // 患者情報・画像の患者の変更（UserList）もタブの内容（名前・画像）に及ぶ。患者がいなくなったタブは閉じる
+            bool all = (flags & (ReloadWindowFlag.TabData | ReloadWindowFlag.UserList)) != 0;
             bool close = (flags & (ReloadWindowFlag.CloseNonExistentUserTab | ReloadWindowFlag.UserCalenderSubList)) != 0;
             int selected = DataAreaTab.SelectedIndex;
             for (int i = dataareainfos.Count - 1; i >= 0; i--)
             {
                 var o = dataareainfos[i];
-                if (!flags.HasFlag(ReloadWindowFlag.TabData) && !(o.Kind == kind_trash && flags.HasFlag(ReloadWindowFlag.TrashTab)))
+                if (!all && !(o.Kind == kind_trash && flags.HasFlag(ReloadWindowFlag.TrashTab)))
                     continue;
                 var info = MakeDataAreaInfo(o.Kind, o.Identifier, o.AddData, close);
                 if (info == null)
