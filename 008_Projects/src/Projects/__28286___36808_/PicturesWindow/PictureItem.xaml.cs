@@ -445,7 +445,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
         /// <param name="e">内容物</param>
         private void PictureScrollViewer_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            if (this.DataContext == null)
+            if (this.DataContext == null || _ppi_before == null)
                 return;
             SetScrollChangedEvent(false);   // イベントの再入防止
             var ppi = _ppi_before;
