@@ -75,9 +75,9 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
             {
                 return (from t in ctx.GetTable<PatientsInformation>()
                         where t.Code == code && t.DeletFlag == false
-                        select t).Single();
+                        select t).SingleOrDefault();
             };
-            return (PatientsInformation)access.DoAccess();
+            return (PatientsInformation)access.DoAccess() ?? new PatientsInformation { Code = code };
         }
 
         private string SavePatientInfo(updateparams p)
