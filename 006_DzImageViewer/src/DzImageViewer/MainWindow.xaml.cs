@@ -988,6 +988,9 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
             cameraauto = new DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
             cameraauto.Tick += (s, e) =>
             {
+                // 取込画面などモーダル画面の表示中は見ない（その間もタイマーは動くので、取込や再読込が入れ子になる）
+                if (ComponentDispatcher.IsThreadModal)
+                    return;
                 bool connected = CameraLink.CameraDevice.IsConnected;
                 if (connected && !cameraconnected)
                 {
