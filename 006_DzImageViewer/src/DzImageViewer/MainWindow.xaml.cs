@@ -955,6 +955,8 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
         {
             pictureswindow?.Close(true);
             pictureswindow = null;
+            foreach (var o in OwnedWindows.OfType<PictureWindow>().ToList())   // リストア・フォルダ移動の前に画像を開放する
+                o.Close();
         }
 
         void UpdatePicturesWindow()
