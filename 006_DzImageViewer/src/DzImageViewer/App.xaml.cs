@@ -1,6 +1,5 @@
 using DORDARIO.DzIMAGE.DzImageViewer.SimpleDBAccess;
 using System;
-using System.Data.SQLite;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -33,7 +32,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
                 I18n.ResourceService.Current.ChangeLanguage(language, false);
 
             // データフォルダと画像フォルダ
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(new SQLiteConnectionStringBuilder(AppSettings.Default.ConnectionString).DataSource)));
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(AppSettings.Default.DatabaseFile)));
             Directory.CreateDirectory(AppSettings.Default.ImageFileDir);
 
             // テーブル・ビューの作成 (schema.sql)

@@ -1,5 +1,4 @@
 using System;
-using System.Data.SQLite;
 using System.IO;
 
 namespace DORDARIO.DzIMAGE.DzImageViewer.DebugLogClass
@@ -15,7 +14,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer.DebugLogClass
         {
             try
             {
-                var dir = Path.GetDirectoryName(new SQLiteConnectionStringBuilder(AppSettings.Default.ConnectionString).DataSource);
+                var dir = Path.GetDirectoryName(AppSettings.Default.DatabaseFile);
                 var stamp = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff ");
                 lock (lockobj)
                 {

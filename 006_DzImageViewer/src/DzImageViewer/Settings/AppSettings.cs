@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Data.SQLite;
 
 namespace DORDARIO.DzIMAGE.DzImageViewer
 {
@@ -35,6 +36,9 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
         [ApplicationScopedSetting]
         [DefaultSettingValue(@"Data Source=%LOCALAPPDATA%\DORDARIO\DzImageViewer\DzImageViewer.db")]
         public string ConnectionString { get { return Environment.ExpandEnvironmentVariables((string)this["ConnectionString"]); } }
+
+        // データベースファイル (ConnectionString の Data Source)
+        public string DatabaseFile { get { return new SQLiteConnectionStringBuilder(ConnectionString).DataSource; } }
 
         // インストールされている外部サービス ("_debug" を書くとデバッグ)。読むたびに新しいリスト
         [ApplicationScopedSetting]

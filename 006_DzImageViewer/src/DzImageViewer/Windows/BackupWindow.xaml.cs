@@ -2,7 +2,6 @@ using DORDARIO.DzIMAGE.DzImageViewer.DebugLogClass;
 using DORDARIO.DzIMAGE.DzImageViewer.I18n;
 using DORDARIO.DzIMAGE.DzImageViewer.Models;
 using System;
-using System.Data.SQLite;
 using System.IO;
 using System.Windows;
 
@@ -24,11 +23,6 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
         #region バックアップフォルダの構成とファイル操作 (RestoreWindow, DataFolderMoveWindow と共用)
         // バックアップフォルダ: <ProductName>_backup_yyyyMMddHHmmss\<データベースファイル> と Images\
         internal const string ImagesFolderName = "Images";
-
-        internal static string DBFilePath
-        {
-            get { return new SQLiteConnectionStringBuilder(AppSettings.Default.ConnectionString).DataSource; }
-        }
 
         // フォルダの中身をサブフォルダごとコピーする
         internal static void CopyFolder(string src, string dst)
@@ -91,7 +85,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
                 Directory.CreateDirectory(dst);
                 lock (DBLockClass.DBLockObject) // コピー中はデータベースに書き込ませない
                 {
-                    File.Copy(DBFilePath, Path.Combine(dst, Path.GetFileName(DBFilePath)));
+                    File.Copy(AppSettings.Default.DatabaseFile, Path.Combine(dst, Path.GetFileName(AppSettings.Default.DatabaseFile)));
                 }
                 Directory.CreateDirectory(AppSettings.Default.ImageFileDir); // 画像を取り込むまでは画像フォルダがない
                 CopyFolder(AppSettings.Default.ImageFileDir, Path.Combine(dst, ImagesFolderName));

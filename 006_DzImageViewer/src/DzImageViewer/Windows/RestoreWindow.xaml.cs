@@ -41,7 +41,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
         private void buttonOK_Click(object sender, RoutedEventArgs e)
         {
             string src = textBlockFolder.Text;
-            if (!File.Exists(Path.Combine(src, Path.GetFileName(BackupWindow.DBFilePath))) || !Directory.Exists(Path.Combine(src, BackupWindow.ImagesFolderName)))
+            if (!File.Exists(Path.Combine(src, Path.GetFileName(AppSettings.Default.DatabaseFile))) || !Directory.Exists(Path.Combine(src, BackupWindow.ImagesFolderName)))
             {
                 MessageBox.Show(TextResources.s021_c04_no0001, Title, MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
@@ -72,7 +72,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
         {
             try
             {
-                string db = BackupWindow.DBFilePath;
+                string db = AppSettings.Default.DatabaseFile;
                 lock (DBLockClass.DBLockObject) // 置き換え中はデータベースに触らせない
                 {
                     SQLiteConnection.ClearAllPools();
