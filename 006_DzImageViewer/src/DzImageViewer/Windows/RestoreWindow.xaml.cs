@@ -76,6 +76,8 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
                 lock (DBLockClass.DBLockObject) // 置き換え中はデータベースに触らせない
                 {
                     SQLiteConnection.ClearAllPools();
+                    GC.Collect(); // LINQ to SQL が破棄しないコマンドを解放してファイルを閉じる
+                    GC.WaitForPendingFinalizers();
                     File.Copy(Path.Combine(src, Path.GetFileName(db)), db, true);
                 }
                 string dir = AppSettings.Default.ImageFileDir;
