@@ -1,5 +1,6 @@
 using DORDARIO.DzIMAGE.DzImageViewer.SimpleDBAccess;
 using System;
+using System.Configuration;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -27,7 +28,18 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
                 return;
             }
 
-            string language = UserSettings.Default.Language;
+            string language;
+            try
+            {
+                language = UserSettings.Default.Language;
+            }
+            catch (ConfigurationErrorsException ex)
+            {
+                // ユーザー設定のリセットで空にされた user.config を削除して既定値で起動する
+                File.Delete(ex.Filename ?? (ex.InnerException as ConfigurationErrorsException)?.Filename);
+                UserSettings.Default.Reload();
+                language = UserSettings.Default.Language;
+            }
             if (!string.IsNullOrEmpty(language))
                 I18n.ResourceService.Current.ChangeLanguage(language, false);
 
