@@ -677,9 +677,6 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
         void OpenDataAreaTab(int kind, string identifier, object adddata, bool select)
         {
             var info = dataareainfos.FirstOrDefault(o => o.Kind == kind && o.Identifier == identifier);
-            // タブが無くなると印フィルタボタンも作り直されるので、フィルタも解除
-            if (dataareainfos.Count == 0)
-                markfilter_on = false;
             if (info == null)
                 dataareainfos.Add(info = MakeDataAreaInfo(kind, identifier, adddata, false));
             if (select)
