@@ -381,16 +381,16 @@ namespace DORDARIO.DzIMAGE.DzImageViewer.ImageUtils
             {
                 if (info.PixelLength == null || info.IsMovie) return;
 
-                info.PixelLengthNumerator = null;
-                info.PixelLengthDenominator = null;
-                info.PixelLength = null;
-
                 // ファイルのExif情報から画素ピッチ情報を読み直す
                 var target = ExifUtils.GetExifInfo_Jpeg(File.ReadAllBytes(info.ImagePath));
                 if (target.PixelLength == null) return;
 
                 // 撮影機材のCMOS素子・カバーガラス情報が一致しない場合は正規化しない
                 if ((target.CmosPixelsH == 5184 && target.CmosPixelsV == 3888 && target.CmosPitch.numerator * 2500 / target.CmosPitch.denominator == 3 && target.CoverGlassDistance.numerator*100/target.CoverGlassDistance.denominator==2959 )==false) return;
+
+                info.PixelLengthNumerator = null;
+                info.PixelLengthDenominator = null;
+                info.PixelLength = null;
 
                 // 読み取った値で画素ピッチを再設定
                 info.PixelLengthNumerator = target.PixelLengthNumerator;
