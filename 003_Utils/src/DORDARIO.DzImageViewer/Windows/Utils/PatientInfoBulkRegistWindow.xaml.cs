@@ -647,13 +647,13 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
 				if (flds.Length != 11 || flds[0].Length == 0) break;
 				//患者ID
 				list.Add(flds[0]);
-				//カナ（姓 名）
-				var xnames = flds[1].Split(' ');
-				if (xnames.Length == 2) list.AddRange(xnames);
-				else break;
 				//氏名（姓 名）
 				var names = flds[2].Split(' ');
 				if (names.Length == 2) list.AddRange(names);
+				else break;
+				//カナ（姓 名）
+				var xnames = flds[1].Split(' ');
+				if (xnames.Length == 2) list.AddRange(xnames);
 				else break;
 				//性別 ユヤマ→共通：1→m、2→f
 				list.Add(flds[4].Trim().Replace("1", "m").Replace("2", "f"));
@@ -679,6 +679,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
 				return result;
 			}
 			int cnt = csvs.Length;
+			var done = new List<string>();
 			foreach(var csv in csvs)
 			{
 				if(_preproc != null)
@@ -708,8 +709,9 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
 				result.num_import = ir.num_import;
 				result.num_skip = ir.num_skip;
 				result.num_fail = ir.num_fail;
+				if(_lastcbstatus == CBInfo.CBStatus.DONE) done.Add(csv);
 			}
-			foreach(var csv in csvs)
+			foreach(var csv in done) //最後まで取り込めたファイルだけ削除する
 			{
 				try { System.IO.File.Delete(csv); } catch {}
 			}
