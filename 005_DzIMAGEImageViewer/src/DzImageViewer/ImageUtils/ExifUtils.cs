@@ -388,10 +388,6 @@ namespace DORDARIO.DzIMAGE.DzImageViewer.ImageUtils
                 // 撮影機材のCMOS素子・カバーガラス情報が一致しない場合は正規化しない
                 if ((target.CmosPixelsH == 5184 && target.CmosPixelsV == 3888 && target.CmosPitch.numerator * 2500 / target.CmosPitch.denominator == 3 && target.CoverGlassDistance.numerator*100/target.CoverGlassDistance.denominator==2959 )==false) return;
 
-                info.PixelLengthNumerator = null;
-                info.PixelLengthDenominator = null;
-                info.PixelLength = null;
-
                 // 読み取った値で画素ピッチを再設定
                 info.PixelLengthNumerator = target.PixelLengthNumerator;
                 info.PixelLengthDenominator = target.PixelLengthDenominator;
