@@ -64,7 +64,6 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
 
         object ThisFunc(string cmd, object arg)
         {
-            object r = null;
             switch (cmd)
             {
                 case "RefreshListData":
@@ -108,7 +107,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
                     }
                     break;
             }
-            return r;
+            return null;
         }
 
         private void Window_ContentRendered(object sender, EventArgs e)
@@ -130,8 +129,8 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
                 foreach (System.Windows.Forms.Screen scr0 in System.Windows.Forms.Screen.AllScreens)
                 {
                     System.Drawing.Rectangle rc0 = scr0.WorkingArea;
-                    Rect rc1_0 = new Rect(rc0.X, rc0.Y, rc0.Width, rc0.Height);
-                    if (!rc1_0.Contains(rc.TopLeft))
+                    Rect vr0 = new Rect(rc0.X, rc0.Y, rc0.Width, rc0.Height);
+                    if (!vr0.Contains(rc.TopLeft))
                     {
                         continue;
                     }
@@ -213,7 +212,6 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
         }
         private void MenuItem_Loaded_Images(object sender, RoutedEventArgs e)
         {
-            ListBoxEx lbx = FindDataAreaListBox();
             (sender as MenuItem).IsEnabled = GetSelectedPictureIds(true).Count() > 0 && !IsTrashTabSelected();
         }
         private void MenuItem_Loaded_PatientInfoEdit(object sender, RoutedEventArgs e)
@@ -264,21 +262,21 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
             List<int> pic_ids = GetSelectedPictureIds(true);
             if (pic_ids.Count() == 0) return;
 
-            int r = PictureOutputExWindow.DoOutput(pic_ids);
+            PictureOutputExWindow.DoOutput(pic_ids);
         }
         private void MenuItem_PictureAndCsvOutput_Click(object sender, RoutedEventArgs e)
         {
             List<int> pic_ids = GetSelectedPictureIds(true);
             if (pic_ids.Count() == 0) return;
 
-            int r = PictureOutputExWindow.DoOutput(pic_ids);
+            PictureOutputExWindow.DoOutput(pic_ids);
         }
         private void MenuItem_PictureAndCsvOutput2_Click(object sender, RoutedEventArgs e)
         {
             List<int> pic_ids = GetSelectedPictureIds(true);
             if (pic_ids.Count() == 0) return;
 
-            int r = PictureOutputExWindow.DoOutput(pic_ids);
+            PictureOutputExWindow.DoOutput(pic_ids);
         }
         //「属性項目データ内容拡張出力」の追加
         private void MenuItem_PictureOutputEx_Click(object sender, RoutedEventArgs e)
@@ -286,7 +284,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
             List<int> pic_ids = GetSelectedPictureIds(true);
             if (pic_ids.Count() == 0) return;
 
-            int r = PictureOutputExWindow.DoOutput(pic_ids);
+            PictureOutputExWindow.DoOutput(pic_ids);
         }
 
         private void MenuItem_PictureImport_Click(object sender, RoutedEventArgs e)
@@ -300,7 +298,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
         private void MenuItem_TimeSync_Click(object sender, RoutedEventArgs e)
         {
             CameraAutoStop();
-            bool r = CameraTimeAdjustWindow.DoTimeAdjust(true);
+            CameraTimeAdjustWindow.DoTimeAdjust(true);
         }
         private void MenuItem_Exit_Click(object sender, RoutedEventArgs e)
         {
@@ -579,7 +577,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
             List<int> pic_ids = GetSelectedPictureIds(true);
             if (pic_ids.Count() == 0) return;
 
-            int r = PictureOutputExWindow.DoOutput(pic_ids);
+            PictureOutputExWindow.DoOutput(pic_ids);
         }
         private void NaviButtonMark_Click(object sender, RoutedEventArgs e)
         {

@@ -2,7 +2,6 @@ using DORDARIO.DzIMAGE.DzImageViewer.Models;
 using static DORDARIO.DzIMAGE.DzImageViewer.Models.LinqDBAccess;
 using DORDARIO.DzIMAGE.DzImageViewer.SimpleDBAccess;
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
@@ -29,7 +28,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
             {
                 ItemContainerGenerator generator = Owner.FindDataAreaListBox()?.ItemContainerGenerator;
                 IDataAreaInfoContent item = generator != null
-                    ? generator.Items.OfType<IDataAreaInfoContent>().FirstOrDefault(IdMatchPredicate ?? (IdMatchPredicate = MatchesPictureId))
+                    ? generator.Items.OfType<IDataAreaInfoContent>().FirstOrDefault(MatchesPictureId)
                     : null;
                 if (item == null) return;
 
@@ -309,7 +308,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
                         while (listBoxEx.GetType() != typeof(ListBoxEx))
                             listBoxEx = VisualTreeHelper.GetParent(listBoxEx);
 
-                        var PictureIdList = ((listBoxEx as ListBoxEx).SelectedItems as IEnumerable)
+                        var PictureIdList = (listBoxEx as ListBoxEx).SelectedItems
                                             .OfType<IDataAreaInfoContent>()
                                             .Select(x => x.Id)
                                             .ToList();

@@ -340,7 +340,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
         {
             // 患者カルテタブ内の「連携」メニューを表示/非表示する
             if ((DataAreaTab.Template.FindName("PART_SelectedContentHost", DataAreaTab) is ContentPresenter pttabcontent)
-                && (pttabcontent.ContentTemplate?.FindName("MenuItem_ExternalServices_DataAreaTab", pttabcontent) as MenuItem) is MenuItem mi)
+                && pttabcontent.ContentTemplate?.FindName("MenuItem_ExternalServices_DataAreaTab", pttabcontent) is MenuItem mi)
                 NormalizeExternalServiceMenu(mi);
         }
         bool NormalizeExternalServiceMenu(MenuItem mi)
@@ -869,7 +869,6 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
         {
             internal MainWindow Owner;
             internal int PictureId;
-            internal Func<IDataAreaInfoContent, bool> IdMatchPredicate;
         }
 
         void UpdateMark(int pic_id, bool ismarked)
