@@ -117,7 +117,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
                     using (var fs = new FileStream(info.ImagePath, FileMode.Open, FileAccess.Read, FileShare.Read))
                     {
                         var decoder = BitmapDecoder.Create(fs, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
-                        wb = new WriteableBitmap((BitmapSource)decoder.Frames[0]);
+                        wb = new WriteableBitmap(decoder.Frames[0]);
                         wb.Freeze();
                     }
 
@@ -582,8 +582,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
             PicturePositionInfo ppi = _ppi_before;
             double h = ppi.Offset.X - delta.X;
             double v = ppi.Offset.Y - delta.Y;
-            bool res = h >= 0 && v >= 0 && (h == 0 || ppi.Viewport.Width + h <= ppi.Extent.Width) && (v == 0 || ppi.Viewport.Height + v <= ppi.Extent.Height);
-            return res;
+            return h >= 0 && v >= 0 && (h == 0 || ppi.Viewport.Width + h <= ppi.Extent.Width) && (v == 0 || ppi.Viewport.Height + v <= ppi.Extent.Height);
         }
 
         internal class PrintInfo
@@ -630,7 +629,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
                     enc.Save(ms);
                     ms.Seek(0, SeekOrigin.Begin);
                     var decorder = BitmapDecoder.Create(ms, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
-                    var wb = new WriteableBitmap((BitmapSource)decorder.Frames[0]);
+                    var wb = new WriteableBitmap(decorder.Frames[0]);
                     wb.Freeze();
                     src = wb;
                 }

@@ -153,24 +153,24 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
             }
             else
             {
-                string s005_c04_no0003;
+                string message;
                 if (result.e.GetType() == typeof(UnauthorizedAccessException))      // ファイルが使用中、ファイルに対するアクセス権が無い等
                 {
-                    s005_c04_no0003 = TextResources.s006_c04_no0001;
+                    message = TextResources.s006_c04_no0001;
                 }
                 else if (result.e.GetType() == typeof(PathTooLongException))        // パス長が制限を超える等
                 {
-                    s005_c04_no0003 = TextResources.s006_c04_no0002;
+                    message = TextResources.s006_c04_no0002;
                 }
                 else if (result.e.GetType() == typeof(DicomUtils.CreateDicomDataException)) // DICOMオブジェクト生成時にエラー
                 {
-                    s005_c04_no0003 = TextResources.s006_c04_no0004;
+                    message = TextResources.s006_c04_no0004;
                 }
                 else
                 {
-                    s005_c04_no0003 = TextResources.s006_c04_no0003;                // その他（上記以外）
+                    message = TextResources.s006_c04_no0003;                // その他（上記以外）
                 }
-                MessageBox.Show(s005_c04_no0003, Title, MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(message, Title, MessageBoxButton.OK, MessageBoxImage.Error);
             }
             picnum = result.picnum;
             Close();

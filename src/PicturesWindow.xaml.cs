@@ -880,16 +880,16 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
         {
             PrintQueue print_queue = pd.PrintQueue;
             PrintTicket print_ticket = pd.PrintTicket;
-            double dpi = 3779.527559055118 / 100;
+            double min_margin = 3779.527559055118 / 100;
 
             var wr = PrintQueue.CreateXpsDocumentWriter(print_queue);
             // 実印刷可能領域の確認
             PageImageableArea area = print_queue.GetPrintCapabilities(print_ticket).PageImageableArea;
             Size size = new Size(pd.PrintableAreaWidth, pd.PrintableAreaHeight);
-            double left = Math.Max(area.OriginWidth, dpi),
-                   right = Math.Max(size.Width - (area.OriginWidth + area.ExtentWidth), dpi),
-                   top = Math.Max(area.OriginHeight, dpi),
-                   bottom = Math.Max(size.Height - (area.OriginHeight + area.ExtentHeight), dpi);
+            double left = Math.Max(area.OriginWidth, min_margin),
+                   right = Math.Max(size.Width - (area.OriginWidth + area.ExtentWidth), min_margin),
+                   top = Math.Max(area.OriginHeight, min_margin),
+                   bottom = Math.Max(size.Height - (area.OriginHeight + area.ExtentHeight), min_margin);
             var margin = new Thickness(left, 0, right, 0);
             double width = size.Width - (margin.Left + margin.Right);
             double height = size.Height - (top + bottom);
