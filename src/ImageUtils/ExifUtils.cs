@@ -449,7 +449,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer.ImageUtils
             int tiff = SearchTiffOffset(data);                          // TIFF位置を探す
             if (tiff < 0) return;                                       // 見つからない
 
-            int ifdoffset = tiff + GetInt32Value(data, tiff + sizeof(int));                            // TIFF中のIFDの位置を探す
+            int ifdoffset = tiff + GetInt32Value(data, tiff + TIFF_0TH_IFD_POINTER_OFFSET);                            // TIFF中のIFDの位置を探す
             if (ifdoffset < 0) return;                                  // 見つからない
 
             int exifoffset = tiff + SearchNextTagOffset(data, ifdoffset, TAG_EXIFIFD);                  // EXIF IFDの位置を探す
@@ -483,9 +483,9 @@ namespace DORDARIO.DzIMAGE.DzImageViewer.ImageUtils
         private static int SearchTagOffset(byte[] data, int offset, int tag)
         {
             int count = GetUInt16Value(data, offset);      // IFD内のTag個数を参照
-            offset += 2;
+            offset += IFD_TAGS_OFFSET;
 
-            for (; count > 0; count--, offset += 12)
+            for (; count > 0; count--, offset += IFD_TAG_LENGTH)
             {
                 if (GetUInt16Value(data, offset) == tag) return offset;
             }
@@ -503,7 +503,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer.ImageUtils
         {
             offset = SearchTagOffset(data, offset, tag);
             if (offset >= 0)
-                return GetInt32Value(data, offset + 8);     // 次IFDポインター取得
+                return GetInt32Value(data, offset + IFDTAG_DATA_OFFSET);     // 次IFDポインター取得
             else
                 return -1;
         }
@@ -581,8 +581,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer.ImageUtils
                     int duration = GetInt32Value(data, mvhd + OFFSET_DURATION);
 
                     // 時刻の起点は1904/1/1 0:00:00
-                    DateTime dt = (new DateTime(1904, 1, 1)).AddSeconds((UInt32)creationtime);
-                    exifinfo.DateTimeOriginal = dt;
+                    exifinfo.DateTimeOriginal = (new DateTime(1904, 1, 1)).AddSeconds((UInt32)creationtime);
                     exifinfo.RecordTime = new TimeSpan((long)(duration / timescale) * 10 * 1000 * 1000);
                     exifinfo.IsMov = true;
 
@@ -597,7 +596,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer.ImageUtils
 
                         int tkhd = SkipAtom(data, trak, ATOM_TKHD);   // tkhdアトムにオフセット移動
                         byte[] mtx = new byte[LENGTH_MATRIXSTRUCTURE];
-                        Array.Copy(data, (int)(tkhd + OFFSET_MATRIXSTRUCTURE), mtx, 0, LENGTH_MATRIXSTRUCTURE);
+                        Array.Copy(data, tkhd + OFFSET_MATRIXSTRUCTURE, mtx, 0, LENGTH_MATRIXSTRUCTURE);
                         ulong ab = BitConverter.ToUInt64(mtx, OFFSET_AFFINE_AB);
                         ulong cd = BitConverter.ToUInt64(mtx, OFFSET_AFFINE_CD);
 

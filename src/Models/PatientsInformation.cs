@@ -49,11 +49,11 @@ namespace DORDARIO.DzIMAGE.DzImageViewer.Models
 		/// <summary>
 		/// 姓＋名
 		/// </summary>
-		public string FullName { get { var s1 = string.Format((TextResources.Culture.Name == "ja-JP") ? "{0} {1}" : "{1} {0}", FamilyName, FirstName); return s1.Length == 1 ? null : s1; } }
+		public string FullName { get { var name = string.Format((TextResources.Culture.Name == "ja-JP") ? "{0} {1}" : "{1} {0}", FamilyName, FirstName); return name.Length == 1 ? null : name; } }
 
 		/// <summary>
 		/// 性別
 		/// </summary>
-		public string Gender { get { int? v1 = GenderFlag; switch (v1) { case 0: return TextResources.s010_c02_no1002; case 1: return TextResources.s010_c02_no1003; } return null; } }
+		public string Gender { get { switch (GenderFlag) { case 0: return TextResources.s010_c02_no1002; case 1: return TextResources.s010_c02_no1003; } return null; } }
 	}
 }

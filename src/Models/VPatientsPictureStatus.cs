@@ -40,7 +40,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer.Models
 		[Column(Name = "col_delete_flag", DbType = "BIT")]
 		public bool DeletFlag { get; set; }
 
-		public string FullName { get { var s1 = string.Format((TextResources.Culture.Name == "ja-JP") ? "{0} {1}" : "{1} {0}", FamilyName, FirstName); return s1.Length == 1 ? null : s1; } }
+		public string FullName { get { var name = string.Format((TextResources.Culture.Name == "ja-JP") ? "{0} {1}" : "{1} {0}", FamilyName, FirstName); return name.Length == 1 ? null : name; } }
 
 		public string Gender { get { switch (GenderFlag) { case 0: return TextResources.s010_c02_no1002; case 1: return TextResources.s010_c02_no1003; } return null; } }
 
