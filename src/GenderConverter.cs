@@ -48,8 +48,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
         private int? o2ni(object o)
         {
             int i;
-            int? ni = int.TryParse((string)o, out i) ? (int?)i : (int?)null;
-            return ni;
+            return int.TryParse((string)o, out i) ? (int?)i : null;
         }
     }
 }

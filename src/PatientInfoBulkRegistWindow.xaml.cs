@@ -355,8 +355,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
 			sdbc2.where.args.Add("@code", dbdata["col_code"]);
 			sdb.CommandList.Add(sdbc2);
 			//
-			bool result = sdb.DoWrite();
-			return result;
+			return sdb.DoWrite();
 		}
 
 		void DoNotifyCB(CBInfo.CBStatus status, ImportResult result)
@@ -630,8 +629,7 @@ namespace DORDARIO.DzIMAGE.DzImageViewer
 			sdbc2.where.args.Add("@code", dbdata["patient_code"]);
 			sdb.CommandList.Add(sdbc2);
 			//
-			bool result = sdb.DoWrite();
-			return result;
+			return sdb.DoWrite();
 		}
 		#endregion
 
